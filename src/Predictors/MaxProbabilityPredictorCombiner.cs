@@ -76,7 +76,7 @@ namespace Bravofen.WordPrediction.Predictors
 
       // Capacity is an initial size only, so an empty predictor list or a zero maxPredictions
       // still gives a valid, empty dictionary.
-      ConcurrentDictionary<T, Prediction<T>> combinedPredictions = new ConcurrentDictionary<T, Prediction<T>>(_predictors.Count, _predictors.Count * maxPredictions);
+      ConcurrentDictionary<T, Prediction<T>> combinedPredictions = new ConcurrentDictionary<T, Prediction<T>>(Math.Max(_predictors.Count, 1), _predictors.Count * maxPredictions);
 
       // Predictors run in parallel, so each one's Predict must tolerate being called concurrently
       // with the others; the dictionary absorbs the concurrent writes.

@@ -56,7 +56,7 @@ namespace Bravofen.WordPrediction.Predictors
       _context = context;
       _languageModel = languageModel;
       _probabilityProvider = probabilityProvider;
-      _languageModelBuilder = new NGramLanguageModelBuilder(languageModel, context.Culture, languageModelItemType: null, lowerCaseMode: context.LowerCaseMode, removeLastGram: false, wordSeparators: context.WordSeparators, sentenceSeparators: context.SentenceSeparators);
+      _languageModelBuilder = new NGramLanguageModelBuilder(languageModel, context.Culture, fileEncoding: null, lowerCaseMode: context.LowerCaseMode, overwriteOnPopulate: false, wordSeparators: context.WordSeparators, sentenceSeparators: context.SentenceSeparators);
     }
 
     /// <summary>
