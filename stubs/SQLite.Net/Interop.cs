@@ -9,10 +9,8 @@ namespace SQLite.Net.Interop
     public enum Result
     {
         OK = 0,
-        Error = 1,
         Busy = 5,
-        Locked = 6,
-        Done = 101
+        Locked = 6
     }
 
     /// <summary>
