@@ -136,9 +136,11 @@ namespace Bravofen.WordPrediction.NGrams {
 				for (int c = 0; c < cardinalities.Length; c++) {
 					// Each cardinality uses an equal share of the range, tokenizing in its first
 					// half and storing in its second: with 3 cardinalities, c = 1 and x = 0.5
-					// reports 0.417. The lambdas capture the loop variable c.
-					IProgress<double> tokenizerProgress = progress != null ? new Progress<double>(x => progress.Report(Math.Min((c + x / 2) / cardinalities.Length, 1))) : null;
-					IProgress<double> populationProgress = progress != null ? new Progress<double>(x => progress.Report(Math.Min((c + (1 + x) / 2) / cardinalities.Length, 1))) : null;
+					// reports 0.417. The lambdas capture this iteration's copy of c, because the
+					// reports may run after the loop has moved on.
+					int cardinalityIndex = c;
+					IProgress<double> tokenizerProgress = progress != null ? new Progress<double>(x => progress.Report(Math.Min((cardinalityIndex + x / 2) / cardinalities.Length, 1))) : null;
+					IProgress<double> populationProgress = progress != null ? new Progress<double>(x => progress.Report(Math.Min((cardinalityIndex + (1 + x) / 2) / cardinalities.Length, 1))) : null;
 					int cardinality = cardinalities[c];
 					// The parser keeps n-grams between calls, so it is reset before each
 					// cardinality.
@@ -185,13 +187,15 @@ namespace Bravofen.WordPrediction.NGrams {
 				for (int c = 0; c < cardinalities.Length; c++) {
 					// Each cardinality gets an equal share; inside it, parsing all files fills 0
 					// to 0.5 and storing fills 0.5 to 1.
-					IProgress<double> cardinalityProgress = progress != null ? new Progress<double>(x => progress.Report(Math.Min(((double)c + x) / cardinalities.Length, 1))) : null;
+					int cardinalityIndex = c;
+					IProgress<double> cardinalityProgress = progress != null ? new Progress<double>(x => progress.Report(Math.Min(((double)cardinalityIndex + x) / cardinalities.Length, 1))) : null;
 					int cardinality = cardinalities[c];
 					// Resetting once per cardinality rather than per file lets n-grams from all
 					// files accumulate before storing.
 					_parser.Reset();
 					for (int i = 0; i < sourceFiles.Length; i++) {
-						IProgress<double> tokenizerProgress = cardinalityProgress != null ? new Progress<double>(x => cardinalityProgress.Report(Math.Min((double)0.5 * (i + x) / sourceFiles.Length, 1))) : null;
+						int fileIndex = i;
+						IProgress<double> tokenizerProgress = cardinalityProgress != null ? new Progress<double>(x => cardinalityProgress.Report(Math.Min((double)0.5 * (fileIndex + x) / sourceFiles.Length, 1))) : null;
 						_parser.Parse(sourceFiles[i], encoding, cardinality, tokenizerProgress, cancellationToken);
 					}
 					IProgress<double> populationProgress = cardinalityProgress != null ? new Progress<double>(x => cardinalityProgress.Report(Math.Min((double)0.5 + 0.5 * x, 1))) : null;

@@ -135,8 +135,8 @@ namespace Bravofen.WordPrediction.NGrams
             // The whole file is mapped and read into one string before parsing, so memory use
             // grows with file size. A file that is missing or empty fails here or in the text
             // overload.
-            using (MemoryMappedFile mmf = MemoryMappedFile.CreateFromFile(path, FileMode.Open))
-            using (Stream stream = mmf.CreateViewStream())
+            using (MemoryMappedFile mmf = MemoryMappedFile.CreateFromFile(path, FileMode.Open, null, 0, MemoryMappedFileAccess.Read))
+            using (Stream stream = mmf.CreateViewStream(0, 0, MemoryMappedFileAccess.Read))
             using (StreamReader reader = (encoding == null) ? new StreamReader(stream, true) : new StreamReader(stream, encoding))
             {
                 this.Parse(reader.ReadToEnd(), cardinality, progress, cancellationToken);

@@ -190,8 +190,8 @@ namespace Bravofen.WordPrediction.Predictors
 
       // calculate the sum of probabilities, but using the reduced cardinality entity of the entities with the same base
       var translatedEntities = entitiesOfSameBase
-        .Select(x => _languageModel.GetReducedCardinalityEntity(x))
-        .Where(x => x.FrequencyOfOccurrence > 0); // calculate the probability mass of all entities that exist
+        .Where(x => x.FrequencyOfOccurrence > 0) // calculate the probability mass of all entities that exist
+        .Select(x => _languageModel.GetReducedCardinalityEntity(x));
 
       double probabilityMassOfReducedCardinalityEntities = 1 - translatedEntities.Sum(x => GetProbability(x));
 

@@ -113,6 +113,7 @@ namespace Bravofen.WordPrediction.Tests
         {
             File.WriteAllText(Temp("one.txt"), "Café au lait. The cat", Encoding.Latin1);
             File.WriteAllText(Temp("two.txt"), "The cat sat", Encoding.Latin1);
+            File.SetAttributes(Temp("two.txt"), FileAttributes.ReadOnly);
             NGramLanguageModel model = new NGramLanguageModel(NGramLanguageModel.InMemoryDictionaryPath);
             NGramLanguageModelBuilder builder = Corpus.Builder(model);
             builder.FileEncoding = Encoding.Latin1;

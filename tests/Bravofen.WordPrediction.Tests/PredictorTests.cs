@@ -47,6 +47,9 @@ namespace Bravofen.WordPrediction.Tests
             Assert.Equal(0, Probability(katz, "the", "cat"), 9);
             // alpha = (1 - 0 - 4/9) / (1 - 3/12 - 1/12) = 5/6, times P(sat) = 2/12.
             Assert.Equal(5 / 36d, Probability(katz, "the", "sat"), 9);
+            // A bigram stored with no occurrences was never seen after "the", so alpha stays 5/6.
+            _model.Bigrams.Insert(new NGram("the", "ran"));
+            Assert.Equal(5 / 36d, Probability(katz, "the", "sat"), 9);
         }
 
         [Fact]
