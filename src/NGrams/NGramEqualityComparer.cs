@@ -9,10 +9,10 @@ namespace Bravofen.WordPrediction.NGrams {
 	/// </summary>
 	/// <remarks>The comparison is performed with the specified <see cref="StringComparer"/>.</remarks>
 	internal class NGramEqualityComparer : IEqualityComparer<NGram> {
-		private StringComparer _comparisonType;
+		private StringComparer _comparer;
 
-		public NGramEqualityComparer(StringComparer comparisonType) {
-			this._comparisonType = comparisonType;
+		public NGramEqualityComparer(StringComparer comparer) {
+			this._comparer = comparer;
 		}
 
 		/// <summary>
@@ -26,8 +26,8 @@ namespace Bravofen.WordPrediction.NGrams {
 				return false;
 			}
 
-			return (this._comparisonType.Equals(x.Prefix, y.Prefix) 
-				&& this._comparisonType.Equals(x.Word, y.Word));
+			return (this._comparer.Equals(x.Prefix, y.Prefix) 
+				&& this._comparer.Equals(x.Word, y.Word));
 		}
 
 		public int GetHashCode(NGram obj) {
@@ -36,8 +36,8 @@ namespace Bravofen.WordPrediction.NGrams {
 			}
 			// XOR of the two hashes means swapping Prefix and Word values yields the same hash;
 			// Equals still tells them apart.
-			return this._comparisonType.GetHashCode(obj.Prefix)
-				   ^ this._comparisonType.GetHashCode(obj.Word);
+			return this._comparer.GetHashCode(obj.Prefix)
+				   ^ this._comparer.GetHashCode(obj.Word);
 		}
 	}
 }

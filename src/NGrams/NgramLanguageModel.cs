@@ -445,8 +445,8 @@ namespace Bravofen.WordPrediction.NGrams {
 			try {
 				// Dropping the first word keeps Word: "the|quick|fox" becomes "quick|fox". An
 				// empty n-gram makes TrimPrefix reject an offset of 1.
-				NGram trimedPrefix = NGram.TrimPrefix(ngram, 1);
-				return GetEntity(trimedPrefix);
+				NGram trimmedPrefix = NGram.TrimPrefix(ngram, 1);
+				return GetEntity(trimmedPrefix);
 			}
 			catch (ArgumentOutOfRangeException) {
 				// The n-gram has no words that could be trimmed.

@@ -148,15 +148,15 @@ namespace Bravofen.WordPrediction.Predictors
       NGram ngram = new NGram(prefix.Concat(new string[] { "anyWord" }).ToArray()); 
       // The loop backs off from the full prefix to shorter ones until maxCount distinct words are
       // collected, so longer-context matches fill the list first.
-      for (int lettersToSkip = prefix.Length + 1; lettersToSkip > 0 && candidates.Count < maxCount; lettersToSkip--)
+      for (int cardinality = prefix.Length + 1; cardinality > 0 && candidates.Count < maxCount; cardinality--)
       {
         // Each query is capped at maxCount, but words already collected at longer contexts are
         // skipped, so a shorter context may add fewer new words.
-        foreach (NGram entitiy in _languageModel.GetEntitiesWithSameBase(ngram, wordFilter, SortOrder.Descending).Take(maxCount))
+        foreach (NGram entity in _languageModel.GetEntitiesWithSameBase(ngram, wordFilter, SortOrder.Descending).Take(maxCount))
         {
-          if (candidates.Count < maxCount && !candidates.Contains(entitiy.Word))
+          if (candidates.Count < maxCount && !candidates.Contains(entity.Word))
           {
-            candidates.Add(entitiy.Word);
+            candidates.Add(entity.Word);
           }
         }
 

@@ -100,7 +100,7 @@ namespace Bravofen.WordPrediction.Predictors
       // The previous result is kept so the loop can tell whether a larger request brought anything
       // new.
       IList<Prediction<string>> predictions = new List<Prediction<string>>(); // updated after each run
-      IList<Prediction<string>> preciousPredictions = new List<Prediction<string>>(); // best found before going to the next step
+      IList<Prediction<string>> previousPredictions = new List<Prediction<string>>(); // best found before going to the next step
       IList<Prediction<string>> filteredPredictions = new List<Prediction<string>>();
       
       string prefix = _context.LastIncompleteWord;
@@ -108,7 +108,7 @@ namespace Bravofen.WordPrediction.Predictors
 
       // get up to maxPredictions of filtered predictions
       // we do this by querying the predictor decorated with an increasing number of requested results starting with maxPredictions, multiplied with same scale factor each run
-      while (filteredPredictions.Count < maxPredictions && (predictions = _predictor.Predict(scaleFactor * maxPredictions)).Count > preciousPredictions.Count) // stop as soon as the decorated predictor cannot find anything new
+      while (filteredPredictions.Count < maxPredictions && (predictions = _predictor.Predict(scaleFactor * maxPredictions)).Count > previousPredictions.Count) // stop as soon as the decorated predictor cannot find anything new
       {
         // A prediction passes if it adds at least the minimum number of characters beyond the
         // typed prefix, or if it does not extend that prefix at all, as with spelling corrections.
@@ -116,7 +116,7 @@ namespace Bravofen.WordPrediction.Predictors
         filteredPredictions = predictions.Where(x => x.Item.Length - prefix.Length >= _minDistanceRequired || !x.Item.StartsWith(prefix)).ToList();
 
         // StartsWith here is culture-sensitive and case-sensitive.
-        preciousPredictions = predictions;
+        previousPredictions = predictions;
         scaleFactor++;
       }
       

@@ -83,11 +83,11 @@ namespace Bravofen.WordPrediction.Predictors
       IEnumerable<string> firstEdits = GetEdits(word);
       // Edit-distance-one candidates are tried first; distance two is only reached when none of
       // them is known.
-      foreach (string candiate in firstEdits)
+      foreach (string candidate in firstEdits)
       {
-        if (knownWords.ContainsKey(candiate) && !candidates.Contains(candiate))
+        if (knownWords.ContainsKey(candidate) && !candidates.Contains(candidate))
         {
-          candidates.Add(candiate);
+          candidates.Add(candidate);
         }
       }
 
@@ -101,11 +101,11 @@ namespace Bravofen.WordPrediction.Predictors
       foreach (var firstEdit in firstEdits)
       {
         var edit = GetEdits(firstEdit);
-        foreach (string candiate in edit)
+        foreach (string candidate in edit)
         {
-          if (knownWords.ContainsKey(candiate) && !candidates.Contains(candiate))
+          if (knownWords.ContainsKey(candidate) && !candidates.Contains(candidate))
           {
-            candidates.Add(candiate);
+            candidates.Add(candidate);
           }
         }
       }
