@@ -50,7 +50,7 @@ namespace Bravofen.WordPrediction.DataSource
         {
             // Nodes are compared by reference, so only the exact parameter instance from the
             // original lambda is swapped out.
-            return ((object)node == (object)_oldValue) ? _newValue : base.Visit(node);
+            return (node == _oldValue) ? _newValue : base.Visit(node);
         }
     }
 

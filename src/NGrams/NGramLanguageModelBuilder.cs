@@ -188,17 +188,17 @@ namespace Bravofen.WordPrediction.NGrams {
 					// Each cardinality gets an equal share; inside it, parsing all files fills 0
 					// to 0.5 and storing fills 0.5 to 1.
 					int cardinalityIndex = c;
-					IProgress<double> cardinalityProgress = progress != null ? new Progress<double>(x => progress.Report(Math.Min(((double)cardinalityIndex + x) / cardinalities.Length, 1))) : null;
+					IProgress<double> cardinalityProgress = progress != null ? new Progress<double>(x => progress.Report(Math.Min((cardinalityIndex + x) / cardinalities.Length, 1))) : null;
 					int cardinality = cardinalities[c];
 					// Resetting once per cardinality rather than per file lets n-grams from all
 					// files accumulate before storing.
 					_parser.Reset();
 					for (int i = 0; i < sourceFiles.Length; i++) {
 						int fileIndex = i;
-						IProgress<double> tokenizerProgress = cardinalityProgress != null ? new Progress<double>(x => cardinalityProgress.Report(Math.Min((double)0.5 * (fileIndex + x) / sourceFiles.Length, 1))) : null;
+						IProgress<double> tokenizerProgress = cardinalityProgress != null ? new Progress<double>(x => cardinalityProgress.Report(Math.Min(0.5 * (fileIndex + x) / sourceFiles.Length, 1))) : null;
 						_parser.Parse(sourceFiles[i], encoding, cardinality, tokenizerProgress, cancellationToken);
 					}
-					IProgress<double> populationProgress = cardinalityProgress != null ? new Progress<double>(x => cardinalityProgress.Report(Math.Min((double)0.5 + 0.5 * x, 1))) : null;
+					IProgress<double> populationProgress = cardinalityProgress != null ? new Progress<double>(x => cardinalityProgress.Report(Math.Min(0.5 + 0.5 * x, 1))) : null;
 					PopulateNGramRepository(_parser, _languageModel.NGramRepositories[cardinality], overwriteOnPopulate, populationProgress, cancellationToken);
 				}
 			}
