@@ -162,7 +162,7 @@ namespace Bravofen.WordPrediction.NGrams {
 		public string[] GetNGramParts() {
 			List<string> ngramParts = new List<string>();
 			if (string.IsNullOrEmpty(this.Prefix) == false) {
-				ngramParts.AddRange(this.Prefix.Split('|'));
+				ngramParts.AddRange(this.Prefix.Split(Separator));
 			}
 			if (string.IsNullOrEmpty(this.Word) == false) {
 				ngramParts.Add(this.Word);

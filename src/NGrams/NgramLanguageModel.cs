@@ -200,7 +200,7 @@ namespace Bravofen.WordPrediction.NGrams {
 		public NGram CreateEntity(string context) {
 			// Digits, apostrophes and hyphens split words, punctuation marks sentence ends; tokens
 			// come back reversed and are flipped so the newest word is last.
-			string[] tokens = Tokenizer.ReverseTokenize(context, " \r\n\0\t\v\f1234567890'-".ToCharArray(), "^!\"$%&/{([)]=}?\\`@+*~#<>|,;.:_".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Reverse().ToArray();
+			string[] tokens = Tokenizer.ReverseTokenize(context, PredictionContext.DefaultWordSeparators.ToCharArray(), PredictionContext.DefaultSentenceSeparators.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Reverse().ToArray();
 
 			return new NGram(tokens);
 		}
@@ -291,7 +291,7 @@ namespace Bravofen.WordPrediction.NGrams {
 
 			// The prefix becomes the base: "the|quick" with Word "fox" gives the bigram "the
 			// quick". A unigram's empty prefix gives cardinality zero, which GetEntity rejects.
-			NGram baseEntity = new NGram(ngram.Prefix, '|');
+			NGram baseEntity = new NGram(ngram.Prefix, NGram.Separator);
 			return GetEntity(baseEntity);
 		}
 
